@@ -29,16 +29,14 @@ class Device:
 		os.write(self.port, data)
 
 	def waitFor(self, command):
-		"""Reads until the bytes received end with command."""
+		"""Reads until the bytes received end with command, and returns them."""
 		received = b""
 		while not received.endswith(command):
 			received += os.read(self.port, 1)
+		return received
 
 	def readRecord(self):
-		line = b""
-		while not line.endswith(b"\r"):
-			line += os.read(self.port, 1)
-		return line[:-1].decode("ascii", "replace")
+		return self.waitFor(b"\r")[:-1].decode("ascii", "replace")
 
 	def receiveRecords(self, stage):
 		"""Takes records up to a termination record and reports them."""

@@ -59,10 +59,11 @@ namespace MelveRen.Tests {
 
 		static Process StartDevice(string port) {
 			var root = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-			while(!File.Exists(Path.Combine(root.FullName, "stubs", "device.py"))) {
+			string script;
+			while(!File.Exists(script = Path.Combine(root.FullName, "stubs", "device.py"))) {
 				root = root.Parent;
 			}
-			var device = Process.Start(new ProcessStartInfo("python3", string.Format("\"{0}\" \"{1}\"", Path.Combine(root.FullName, "stubs", "device.py"), port)) {
+			var device = Process.Start(new ProcessStartInfo("python3", string.Format("\"{0}\" \"{1}\"", script, port)) {
 				UseShellExecute = false,
 				RedirectStandardOutput = true
 			});
