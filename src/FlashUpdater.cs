@@ -32,10 +32,14 @@ namespace MelveRen {
 				updateInfo.bootLoaderProgressValue = 0;
 				updateInfo.mainApplicationProgressValue = 0;
 				var pipe = GetSerialPortConnection();
-				UpdateMonitor(pipe);
-				UpdateApplication(pipe, mainApplication);
-				Thread.Sleep(TimeSpan.FromSeconds(5));
-				pipe.Close();
+				try {
+					UpdateMonitor(pipe);
+					UpdateApplication(pipe, mainApplication);
+					Thread.Sleep(TimeSpan.FromSeconds(5));
+				}
+				finally {
+					pipe.Close();
+				}
 			}
 			else {
 				string msg = string.Format("{0} does not exist.  Cannot perform update", updateInfo.updateFile);
@@ -159,7 +163,8 @@ namespace MelveRen {
 		}
 
 		/// <summary>
-		/// Makes up to five attempts. Success means only that Write returned without throwing.
+		/// Makes up to five attempts and throws the fifth failure. Success means only that Write
+		/// returned without throwing.
 		/// </summary>
 		void ProcessSRecordLine(SGPipe pipe, string line) {
 			bool transmittedCorrectly = false;
@@ -170,6 +175,9 @@ namespace MelveRen {
 					pipe.Write(line + "\r");
 				}
 				catch {
+					if(attempts == 4) {
+						throw;
+					}
 					bypass = true;
 				}
 				if(!bypass) {

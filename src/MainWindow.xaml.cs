@@ -65,6 +65,7 @@ namespace MelveRen {
 					// re-enables the inputs.
 					try {
 						flashUpdater.PerformUpdate();
+						args.Result = true;
 					}
 					catch(Exception ex) {
 						MessageBox.Show(ex.Message, "Programming Error", MessageBoxButton.OK, MessageBoxImage.Hand);
@@ -73,7 +74,9 @@ namespace MelveRen {
 				// Runs on the UI thread because the worker was started from it.
 				backgroundProgrammer.RunWorkerCompleted += (s, args) => {
 					updateInfo.updating = false;
-					MessageBox.Show("Programming Completed","Flash Updated",MessageBoxButton.OK,MessageBoxImage.Information);
+					if(args.Result != null) {
+						MessageBox.Show("Programming Completed","Flash Updated",MessageBoxButton.OK,MessageBoxImage.Information);
+					}
 				};
 				backgroundProgrammer.RunWorkerAsync();
 					

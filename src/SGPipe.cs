@@ -93,6 +93,9 @@ namespace MelveRen {
 		public int ReadUntil(ref byte[] buffer, int offset, int bufferSize,byte findMe) {
 			var start = offset;
 			byte result;
+			if(offset >= bufferSize) {
+				return 0;
+			}
 			do {
 				result = (byte)pipe.ReadByte();
 				buffer[offset++] = result;

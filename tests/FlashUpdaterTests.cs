@@ -57,7 +57,42 @@ namespace MelveRen.Tests {
 			}
 		}
 
-		static Process StartDevice(string port) {
+		/// <summary>
+		/// The device goes away after the first application record, so every later write fails.
+		/// </summary>
+		[Fact]
+		public void UpdateStopsWhenARecordCannotBeWritten() {
+			var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+			Directory.CreateDirectory(folder);
+			var port = Path.Combine(folder, "device");
+			var updateFile = Path.Combine(folder, "APP.ABS");
+			File.WriteAllLines(updateFile, new[] { "S006000041505018", "S1051000000AE0", "S9031000EC" });
+			var device = StartDevice(port);
+			try {
+				var updateInfo = new UpdateInfo();
+				updateInfo.PropertyChanged += (s, e) => {
+					if(e.PropertyName == "mainApplicationProgressValue" && updateInfo.mainApplicationProgressValue == 1) {
+						device.Kill();
+						device.WaitForExit();
+					}
+				};
+				updateInfo.comPort = port;
+				var flashUpdater = new FlashUpdater(updateInfo);
+				var pipe = flashUpdater.GetSerialPortConnection();
+				flashUpdater.UpdateMonitor(pipe);
+				var ex = Assert.Throws<Exception>(() => flashUpdater.UpdateApplication(pipe, new FileInfo(updateFile)));
+				Assert.Equal("Unknown error while writing to " + port, ex.Message);
+				Assert.Equal(1, updateInfo.mainApplicationProgressValue);
+			}
+			finally {
+				if(!device.HasExited) {
+					device.Kill();
+				}
+				Directory.Delete(folder, true);
+			}
+		}
+
+		internal static Process StartDevice(string port) {
 			var root = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
 			string script;
 			while(!File.Exists(script = Path.Combine(root.FullName, "stubs", "device.py"))) {
