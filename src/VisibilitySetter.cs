@@ -1,11 +1,6 @@
 using System;
 using System.Windows.Data;
-using System.Runtime.CompilerServices;
-using System.IO.Compression;
-using System.Net.NetworkInformation;
 using System.Windows;
-using System.Windows.Controls;
-using System.Media;
 
 namespace MelveRen
 {
