@@ -247,7 +247,6 @@ namespace MelveRen {
 		/// Must hold a whole reply up to its delimiter.
 		/// </summary>
 		const int bufferLength = 256;
-		const byte verticalTab = 17;
 		const byte successCharacter = 46;
 		const byte XON = 17;
 		const byte XOFF = 19;
