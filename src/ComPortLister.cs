@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO.Ports;
-using System.Linq;
 
 namespace MelveRen {
 	public static class ComPortLister {
@@ -10,8 +9,7 @@ namespace MelveRen {
 		/// call.
 		/// </summary>
 		public static IEnumerable<String> GetPortNames() {
-			var ports = from port in SerialPort.GetPortNames() select port;
-			return ports;
+			return SerialPort.GetPortNames();
 		}
 	}
 }

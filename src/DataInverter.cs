@@ -11,13 +11,11 @@ namespace MelveRen {
 		/// non-Boolean value throws InvalidCastException.
 		/// </summary>
 		public object Convert(object value, System.Type targetType, object parameter, CultureInfo culture) {
-			var val = (Boolean)value;
-			return !val;
+			return !(Boolean)value;
 		}
 
 		public object ConvertBack(object value, System.Type targetType, object parameter, CultureInfo culture) {
-			var val = (Boolean)value;
-			return !val;
+			return !(Boolean)value;
 		}
 	}
 }

@@ -119,8 +119,7 @@ namespace MelveRen {
 			}
 			// Needs a seekable stream. Both callers pass one, a file or a MemoryStream.
 			reader.BaseStream.Seek(0, SeekOrigin.Begin);
-			var lines = from line in reader.AsEnumerable() select line;
-			foreach(var line in lines) {
+			foreach(var line in reader.AsEnumerable()) {
 				ProcessSRecordLine(pipe, line);
 				switch(sector) {
 					case FlashSector.Monitor:

@@ -24,9 +24,8 @@ namespace MelveRen
         public object ConvertBack(object value, Type targetType,
             object parameter, System.Globalization.CultureInfo culture)
         {
-            Visibility ReturnVal = (Visibility)value;
             // Only Visible maps back to true; Hidden and Collapsed both give false.
-            if (ReturnVal == Visibility.Visible)
+            if ((Visibility)value == Visibility.Visible)
             {
                 return true;
             }
